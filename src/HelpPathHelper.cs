@@ -22,8 +22,8 @@ namespace Ellemex.Framework.Policy
 			//replace characters not allowed in file name
 			StringBuilder sb = new StringBuilder();
 			List<char> toreplace = new List<char>() { '"', '*', ':', '<', '>', '?', '\\', '/', '|' };
-			// Covers codes 0 to 30; code 31 is left in the name.
-			for (int c = 0; c < 31; c++)
+			// Covers the control characters, codes 0 to 31.
+			for (int c = 0; c < 32; c++)
 			{
 				toreplace.Add((char)c);
 			}
