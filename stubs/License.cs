@@ -56,7 +56,6 @@ namespace Ellemex.License
 
 	public class FatalErrorException : Exception
 	{
-		public FatalErrorException(string message) : base(message) {}
 	}
 
 	/// <summary>
