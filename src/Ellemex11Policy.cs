@@ -142,6 +142,7 @@ namespace Ellemex.Framework.Policy
 				// an error report
 				ReadLicenseValues();
 
+				bool seReady = false;
 				try
 				{
 					SolutionExplorer se_ = SEFactory.CreateSolutionExplorerInstance((int) applicationId);
@@ -174,6 +175,7 @@ namespace Ellemex.Framework.Policy
 
 					cultureInfoHelper = 
 						new CultureInfoHelper(appInstInfo.GetAppInstalledLanguages(), this.IsLanguageAllowed);
+					seReady = true;
 				}
 				catch (SEGenericException e_)
 				{
@@ -183,6 +185,13 @@ namespace Ellemex.Framework.Policy
 					appVersion = "";
 
 					throw new FrameworkException("Solution Explorer initialization failed", e_);
+				}
+				finally
+				{
+					// Any Solution Explorer failure releases the license objects too, so a retried
+					// Initialize does not overwrite them unreleased.
+					if (!seReady)
+						Uninitialize();
 				}
 
 				// Set only after license and Solution Explorer both succeeded; CheckLicenseCreated
@@ -293,7 +302,8 @@ namespace Ellemex.Framework.Policy
 					sExplorer = null;
 				
 					// here goes the license code
-					ellemexApplication.Dispose();
+					if (ellemexApplication != null)
+						ellemexApplication.Dispose();
 					ellemexApplication = null;
 
 					if (applicationLicense != null)
@@ -1126,6 +1136,10 @@ namespace Ellemex.Framework.Policy
 				// The process might fail on start and in that case, Start returns false
 				Logger.Warn("Starting external application failed", e_);
 				return false;
+			}
+			finally
+			{
+				proc.Dispose();
 			}
 
 			return true;

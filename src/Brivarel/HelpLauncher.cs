@@ -67,6 +67,10 @@ namespace Ellemex.Framework.Policy.Brivarel
 				Logger.Warn("Opening help file failed", e_);
 				return false;
 			}
+			finally
+			{
+				proc.Dispose();
+			}
 			return true;
 		}
 	}
