@@ -58,7 +58,7 @@ namespace Ellemex.Framework.Policy
 		public Ellemex11Policy(EllemexApplicationId eAppID, Parameters parameters)
 		{
 			applicationId = eAppID;
-			usage = new Object();
+			stateLock = new Object();
 
 			this.GlobalDictionary = new ResourceDictionary();
 			LicenseGlobalDictionaryHook.Dictionary = this.GlobalDictionary;
@@ -85,7 +85,7 @@ namespace Ellemex.Framework.Policy
 			// All state changes happen under this lock; a second call throws rather than
 			// re-running license setup, even after Uninitialize, because isInitialized is never
 			// reset.
-			lock (usage)
+			lock (stateLock)
 			{
 				if (isInitialized)
 				{
@@ -261,14 +261,14 @@ namespace Ellemex.Framework.Policy
 			}
 		}
 
-		private void AssignWithCheck<T>(ref T AssignTarget, T AssignSource, ref bool result)
+		private void AssignWithCheck<T>(ref T target, T source, ref bool changed)
 		{
 			// Handles null on either side: null to null is no change, and a null source over a
 			// non-null target counts as a change.
-			if (AssignSource == null ? AssignTarget != null : !AssignSource.Equals(AssignTarget))
+			if (source == null ? target != null : !source.Equals(target))
 			{
-				result = true;
-				AssignTarget = AssignSource;
+				changed = true;
+				target = source;
 			}
 		}
 
@@ -279,7 +279,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>true</returns>
 		public bool Uninitialize()
 		{
-			lock (usage) 
+			lock (stateLock) 
 			{
 				// Handlers are detached first so no Startup or Exit event can reach a
 				// half-torn-down object.
@@ -323,25 +323,25 @@ namespace Ellemex.Framework.Policy
         /// Do something with ellemex application if and only if not destroyed,
         /// handle exceptions.
         /// </summary>
-		private void WithLocalEllemexApplication(Action<IEllemexApplication> Do)
+		private void WithLocalEllemexApplication(Action<IEllemexApplication> action)
 		{
 			// The field is copied under the lock but the action runs outside it, so a concurrent
 			// Uninitialize cannot null the reference mid-call, and license calls do not hold the
 			// lock.
-			IEllemexApplication local_ellemexApplication;
-			lock (usage)
+			IEllemexApplication localEllemexApplication;
+			lock (stateLock)
 			{
-				local_ellemexApplication = ellemexApplication;
+				localEllemexApplication = ellemexApplication;
 			}
 
-			if (local_ellemexApplication == null)
+			if (localEllemexApplication == null)
 			{
 				throw new FrameworkException("License destroyed prematurely");
 			}
 
             try
             {
-                Do(local_ellemexApplication);
+                action(localEllemexApplication);
             }
             catch (FrameworkException)
             {
@@ -648,7 +648,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Application ID</returns>
 		public string GetApplicationId()
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				return ((int)applicationId).ToString(CultureInfo.InvariantCulture);
@@ -661,7 +661,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Product line</returns>
 		public string GetProductLine()
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				return productLine;
@@ -674,7 +674,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Generation (11 or 12)</returns>
 		public string GetGeneration()
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				// Constant for this policy regardless of the license.
@@ -689,7 +689,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Application version</returns>
 		public string GetApplicationVersion()
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				return appVersion;
@@ -845,7 +845,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>True if the language is supported</returns>
 		public bool IsLanguageAllowed(CultureInfo culture)
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				return applicationLicense.IsLanguageAllowed(culture);
@@ -859,7 +859,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Culture that can be used or null</returns>
 		public CultureInfo FindAvailableCulture(CultureInfo culture)
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				// Callers must accept null when no installed or allowed culture matches.
@@ -874,7 +874,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Culture that can be used or null</returns>
 		public CultureInfo FindAvailableCulture(string culture)
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				return cultureInfoHelper.FindAvailableCulture(culture);
@@ -888,7 +888,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>True if requested language was installed and set</returns>
 		private bool SetLanguage(CultureInfo culture)
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 				
@@ -920,7 +920,7 @@ namespace Ellemex.Framework.Policy
 		/// <returns>Current UI language</returns>
 		public CultureInfo GetLanguage()
 		{
-			lock (usage)
+			lock (stateLock)
 			{
 				CheckLicenseCreated();
 
@@ -1064,7 +1064,7 @@ namespace Ellemex.Framework.Policy
 
 			// If application can be run, get the path.
 			String appPath = null;
-			lock (usage)
+			lock (stateLock)
 			{
 				if (sExplorer == null)
 				{
@@ -1085,10 +1085,10 @@ namespace Ellemex.Framework.Policy
 					SolutionExplorerCLI.ApplicationInstallationInfo aii = sExplorer[(int)eAppID];
 					if (aii == null)
 					{
-						String args =
+						String errorMessage =
 							String.Format("couldn't obtain ApplicationInstallationInfo for app id {0} from solution explorer", eAppID);
-						Logger.Error(args);
-						throw new FrameworkException(args);
+						Logger.Error(errorMessage);
+						throw new FrameworkException(errorMessage);
 					}
 					appPath = aii.InstallationPath;
 				}
@@ -1197,7 +1197,7 @@ namespace Ellemex.Framework.Policy
 		/// Shared lock object guarding all mutable state; it is created in the constructor and
 		/// never replaced.
 		/// </summary>
-		private Object usage;
+		private Object stateLock;
 
 		#endregion
 
