@@ -257,7 +257,7 @@ namespace Ellemex.Framework.Policy
 			if (changed)
 			{
 				// Raised at most once per call, however many values changed.
-				this.Changed(this, new EventArgs());
+				this.Changed(this, EventArgs.Empty);
 			}
 		}
 
@@ -380,7 +380,7 @@ namespace Ellemex.Framework.Policy
                         applicationId,
                         0,
                         0,
-                        new IntPtr(0),
+                        IntPtr.Zero,
                         ci);
                 }
                 catch (ArgumentOutOfRangeException e_)
@@ -539,8 +539,7 @@ namespace Ellemex.Framework.Policy
 
 			bool result = true;
 			WithLocalEllemexApplication(localEllemexApplication => {
-				WindowInteropHelper interop = new WindowInteropHelper(window);
-				IntPtr handle = interop.Handle;
+				IntPtr handle = new WindowInteropHelper(window).Handle;
 
 				// The license may refuse to let the application continue once its main window is
 				// shown; false becomes an immediate exit.
@@ -562,8 +561,7 @@ namespace Ellemex.Framework.Policy
 		{
 			Window window = e.LastWindow;
 			WithLocalEllemexApplication(localEllemexApplication => {
-				WindowInteropHelper interop = new WindowInteropHelper(window);
-				IntPtr handle = interop.Handle;
+				IntPtr handle = new WindowInteropHelper(window).Handle;
 				NonBlocking.Invoke(()=>localEllemexApplication.OnCloseMainWindow(handle));
 			});
 		}
@@ -1001,7 +999,7 @@ namespace Ellemex.Framework.Policy
 		{
 			// Stays zero when there is no WPF application or no main window, and that zero is
 			// passed on as the owner handle.
-			IntPtr mainWindowHandle = new IntPtr(0);
+			IntPtr mainWindowHandle = IntPtr.Zero;
 
 			Application app = Application.Current;
 			Window mainWindow = null;
